@@ -1,0 +1,44 @@
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Markup.Xaml;
+using Avalonia.Themes.Fluent;
+using BDInfo.ViewModels;
+using BDInfo.Views;
+
+namespace BDInfo
+{
+    public class App : Application
+    {
+        public override void Initialize()
+        {
+            AvaloniaXamlLoader.Load(this);
+        }
+
+        public override void OnFrameworkInitializationCompleted()
+        {
+            if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+            {
+
+                FluentTheme? theme = null;
+                foreach (var style in Styles)
+                {
+                    if (style.GetType() == typeof(FluentTheme))
+                        theme = style as FluentTheme;
+                }
+
+                if (theme != null)
+                {
+                    theme.Mode = BDInfoSettings.UseDarkTheme ? FluentThemeMode.Dark : FluentThemeMode.Light;
+                }
+
+                desktop.MainWindow = new MainWindow
+                {
+                    DataContext = desktop.Args?.Length > 0 ? 
+                        new MainWindowViewModel(desktop.Args) : new MainWindowViewModel()
+                };
+            }
+
+            base.OnFrameworkInitializationCompleted();
+        }
+    }
+}

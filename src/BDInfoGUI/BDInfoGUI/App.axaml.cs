@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
+using Avalonia.Styling;
 using Avalonia.Themes.Fluent;
 using BDInfo.ViewModels;
 using BDInfo.Views;
@@ -28,7 +29,7 @@ namespace BDInfo
 
                 if (theme != null)
                 {
-                    theme.Mode = BDInfoSettings.UseDarkTheme ? FluentThemeMode.Dark : FluentThemeMode.Light;
+                    RequestedThemeVariant = BDInfoSettings.UseDarkTheme ? ThemeVariant.Dark : ThemeVariant.Light;
                 }
 
                 desktop.MainWindow = new MainWindow

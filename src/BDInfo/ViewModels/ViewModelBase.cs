@@ -1,0 +1,8 @@
+using ReactiveUI;
+
+namespace BDInfo.ViewModels
+{
+    public class ViewModelBase : ReactiveObject
+    {
+    }
+}

@@ -67,6 +67,24 @@ namespace BDInfo.Tests
         }
 
         [AvaloniaFact]
+        public async Task AddsACustomPlaylistOfCheckedClips()
+        {
+            var viewModel = await Open(Disc, true, true);
+            var custom = new PlaylistViewModel(viewModel) { PlaylistName = "Custom" };
+            custom.Ok();
+            Assert.Equal(2, viewModel.PlaylistFiles.Count);
+            custom.Clips[2].IsChecked = custom.Clips[1].IsChecked = true;
+            custom.Ok();
+            var playlist = viewModel.PlaylistFiles[2];
+            Assert.True(playlist.IsChecked);
+            Assert.Equal("00002 00003", string.Join(" ", playlist.Items.Select(i => i.Name)));
+            Assert.Equal(40, playlist.Length);
+            Assert.Equal(new[] { 0x1011, 0x1101, 0x1100, 0x1200 }, playlist.SortedStreams.Select(s => s.PID));
+            await viewModel.StartScan();
+            Assert.Equal(39744UL + 14784, playlist.TotalSize);
+        }
+
+        [AvaloniaFact]
         public async Task ShowsNoPlaylistsForWhatIsNotADisc()
         {
             var empty = Directory.CreateTempSubdirectory().FullName;

@@ -95,13 +95,8 @@ namespace BDInfo
                 var next = pos + 2 + U16(data, pos);
                 var clip = StreamClips.First(c => c.Name == Encoding.ASCII.GetString(data, pos + 2, 5));
                 var timeIn = U32(data, pos + 14);
-                var item = new TSStreamClip
-                {
-                    Name = clip.Name, Duration = clip.Duration, FileSize = clip.FileSize, Index = i + 1,
-                    TimeIn = playlist.Length, Length = (U32(data, pos + 18) - timeIn) / 45000.0
-                };
                 starts.Add((playlist.Length, timeIn));
-                playlist.Items.Add(item);
+                playlist.Items.Add(clip.PlayAt(i + 1, playlist.Length, (U32(data, pos + 18) - timeIn) / 45000.0));
                 if (i == 0) ReadStreams(playlist, data, pos + 34 + ((data[pos + 12] & 0x10) != 0 ? 2 + (data[pos + 34] - 1) * 10 : 0));
                 pos = next;
             }

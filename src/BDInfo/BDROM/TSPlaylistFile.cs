@@ -46,6 +46,13 @@ namespace BDInfo
         public ulong EstimatedSize => FileSize;
         public ulong TotalSize { get; set; }
         public bool IsChecked { get; set; }
+
+        public TSStreamClip PlayAt(int index, double timeIn, double length)
+        {
+            var item = (TSStreamClip)MemberwiseClone();
+            (item.Index, item.TimeIn, item.Length) = (index, timeIn, length);
+            return item;
+        }
     }
 
     public class TSPlaylistFile : ReactiveObject

@@ -18,7 +18,6 @@ namespace BDInfo.ViewModels
 {
     public class MainWindowViewModel : ViewModelBase
     {
-        private BDROM disc;
         private string folder;
         private bool showConfig, isPopupVisible, isScanRunning;
         private List<TSPlaylistFile> playlistFiles = new();
@@ -44,6 +43,7 @@ namespace BDInfo.ViewModels
             _ = Rescan();
         }
 
+        public BDROM Disc { get; private set; }
         public Size WindowSize => BDInfoSettings.WindowSize;
         public WindowState WindowState { get => BDInfoSettings.WindowState; set => BDInfoSettings.WindowState = value; }
 
@@ -104,10 +104,10 @@ namespace BDInfo.ViewModels
         private List<TSPlaylistFile> CheckedPlaylists =>
             PlaylistFiles.Any(p => p.IsChecked) ? PlaylistFiles.Where(p => p.IsChecked).ToList() : PlaylistFiles;
 
-        public string Report => ReportGenerator.Generate(disc, CheckedPlaylists);
+        public string Report => ReportGenerator.Generate(Disc, CheckedPlaylists);
 
-        private static void ShowError(string message) =>
-            MessageBoxManager.GetMessageBoxStandardWindow("BDInfo Error", message, ButtonEnum.Ok).Show(MainWindow.Instance);
+        public static void ShowError(string message, Window owner) =>
+            MessageBoxManager.GetMessageBoxStandardWindow("BDInfo Error", message, ButtonEnum.Ok).Show(owner);
 
         public async Task SelectFolder()
         {
@@ -138,9 +138,9 @@ namespace BDInfo.ViewModels
             SelectedPlaylist = null;
             try
             {
-                disc = await Task.Run(() => new BDROM(Folder));
+                Disc = await Task.Run(() => new BDROM(Folder));
                 var groups = new List<List<TSPlaylistFile>>();
-                foreach (var playlist in disc.PlaylistFiles.OrderByDescending(p => p.Length).Where(p =>
+                foreach (var playlist in Disc.PlaylistFiles.OrderByDescending(p => p.Length).Where(p =>
                     !(FilterLoopingPlaylists && p.HasLoops) && !(FilterShortPlaylists && p.Length < FilterShortPlaylistsValue)))
                 {
                     var group = groups.FirstOrDefault(g => g.Any(q => q.Items.Any(i => playlist.Items.Any(j => j.Name == i.Name))));
@@ -149,14 +149,14 @@ namespace BDInfo.ViewModels
                     playlist.Group = groups.IndexOf(group) + 1;
                 }
                 PlaylistFiles = groups.SelectMany(g => g).ToList();
-                DiscSummary = ReportGenerator.Summary(disc);
+                DiscSummary = ReportGenerator.Summary(Disc);
             }
             catch (Exception ex)
             {
-                disc = null;
+                Disc = null;
                 PlaylistFiles = new();
                 DiscSummary = null;
-                ShowError(ex.Message);
+                ShowError(ex.Message, MainWindow.Instance);
             }
             IsPopupVisible = false;
         }
@@ -173,12 +173,12 @@ namespace BDInfo.ViewModels
                 return;
             }
             var playlists = PlaylistFiles.Where(p => p.IsChecked).ToList();
-            var clips = (playlists.Any() ? playlists.SelectMany(p => p.Items) : disc.StreamClips).Select(c => c.Name).Distinct()
-                .Select(c => EnableSSIF && disc.HasFile(c + ".ssif") ? (c, c + ".ssif") : (c, c + ".m2ts")).ToList();
+            var clips = (playlists.Any() ? playlists.SelectMany(p => p.Items) : Disc.StreamClips).Select(c => c.Name).Distinct()
+                .Select(c => EnableSSIF && Disc.HasFile(c + ".ssif") ? (c, c + ".ssif") : (c, c + ".m2ts")).ToList();
             scan = new CancellationTokenSource();
             IsScanRunning = true;
             bytesRead = 0;
-            bytesTotal = clips.Sum(c => { using var s = disc.Open(c.Item2); return s.Length; });
+            bytesTotal = clips.Sum(c => { using var s = Disc.Open(c.Item2); return s.Length; });
             scanWatch.Restart();
             var timer = new DispatcherTimer(TimeSpan.FromSeconds(0.5), DispatcherPriority.Background, (_, _) => UpdateProgress());
             var token = scan.Token;
@@ -187,12 +187,12 @@ namespace BDInfo.ViewModels
                 var stats = await Task.Run(() => clips.ToDictionary(c => c.Item1, c =>
                 {
                     scanFile = c.Item2;
-                    using var stream = disc.Open(c.Item2);
+                    using var stream = Disc.Open(c.Item2);
                     return BDROM.Scan(stream, n => Interlocked.Add(ref bytesRead, n), token);
                 }));
-                PlaylistFiles.ForEach(p => p.Apply(disc.Stats = stats));
+                PlaylistFiles.ForEach(p => p.Apply(Disc.Stats = stats));
                 ShowPlaylist();
-                if (AutosaveReport) File.WriteAllText($"BDINFO.{disc.VolumeLabel}.txt", Report);
+                if (AutosaveReport) File.WriteAllText($"BDINFO.{Disc.VolumeLabel}.txt", Report);
             }
             catch (OperationCanceledException)
             {
@@ -212,6 +212,13 @@ namespace BDInfo.ViewModels
             ElapsedTime = scanWatch.Elapsed;
             ScanProgress = bytesTotal > 0 ? 100.0 * bytesRead / bytesTotal : 0;
             RemainingTime = bytesRead > 0 ? ElapsedTime * (bytesTotal - bytesRead) / bytesRead : TimeSpan.Zero;
+        }
+
+        public void CustomPlaylist()
+        {
+            var viewModel = new PlaylistViewModel(this);
+            viewModel.Window = new Playlist { DataContext = viewModel };
+            viewModel.Window.ShowDialog(MainWindow.Instance);
         }
 
         public void OpenReportWindow() => new Report { DataContext = this }.Show(MainWindow.Instance);

@@ -42,7 +42,8 @@ namespace BDInfo
                 VolumeLabel = Path.GetFileName(root ?? throw new DirectoryNotFoundException("No BDMV folder found in " + path + "."));
             }
             Size = (ulong)Files("", SearchOption.AllDirectories).Sum(Length);
-            Protection = Exists("AACS") ? "AACS" : Exists("BDSVM") ? "BD+" : "None";
+            var protection = new[] { Exists("AACS") ? "AACS" : null, Exists("BDSVM") ? "BD+" : null }.Where(p => p != null);
+            Protection = protection.Any() ? string.Join(" / ", protection) : "None";
             files = new[] { "PLAYLIST", "CLIPINF", "STREAM", "STREAM/SSIF" }.SelectMany(d => Files("BDMV/" + d))
                 .ToDictionary(f => Path.GetFileName(f.Replace('\\', '/')), StringComparer.OrdinalIgnoreCase);
             StreamClips = files.Keys.Where(f => f.EndsWith(".m2ts", StringComparison.OrdinalIgnoreCase)).Order().Select(f =>

@@ -106,9 +106,6 @@ namespace BDInfo.ViewModels
 
         public string Report => ReportGenerator.Generate(Disc, CheckedPlaylists);
 
-        public static void ShowError(string message, Window owner) =>
-            MessageBoxManager.GetMessageBoxStandardWindow("BDInfo Error", message, ButtonEnum.Ok).Show(owner);
-
         public async Task SelectFolder()
         {
             var folders = await MainWindow.Instance.StorageProvider.OpenFolderPickerAsync(new FolderPickerOpenOptions { Title = "Select a BD-ROM folder" });
@@ -156,7 +153,7 @@ namespace BDInfo.ViewModels
                 Disc = null;
                 PlaylistFiles = new();
                 DiscSummary = null;
-                ShowError(ex.Message, MainWindow.Instance);
+                MessageBoxManager.GetMessageBoxStandardWindow("BDInfo Error", ex.Message, ButtonEnum.Ok).Show(MainWindow.Instance);
             }
             IsPopupVisible = false;
         }

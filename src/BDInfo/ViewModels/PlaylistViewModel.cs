@@ -33,7 +33,8 @@ namespace BDInfo.ViewModels
             var clips = Clips.Where(c => c.IsChecked).ToList();
             if (clips.Count == 0 || string.IsNullOrWhiteSpace(PlaylistName))
             {
-                MainWindowViewModel.ShowError("Enter a playlist name and check at least one stream clip.", Window);
+                MessageBoxManager.GetMessageBoxStandardWindow("BDInfo Error", "Enter a playlist name and check at least one stream clip.", ButtonEnum.Ok)
+                    .Show(Window);
                 return;
             }
             var playlist = new TSPlaylistFile { PlayListName = PlaylistName, IsChecked = true };

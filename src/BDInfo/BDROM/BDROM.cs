@@ -52,7 +52,7 @@ namespace BDInfo
                 var clpi = Read(name + ".clpi");
                 var seq = (int)U32(clpi, 8);
                 var duration = (U32(clpi, seq + 22) - U32(clpi, seq + 18)) / 45000.0;
-                return new TSStreamClip { Name = name, Duration = duration, Length = duration, FileSize = (ulong)Length(files[f]) };
+                return new TSStreamClip { Name = name, Duration = duration, Length = duration, EstimatedSize = (ulong)FileLength(f) };
             }).ToList();
             foreach (var name in files.Keys.Where(f => f.EndsWith(".mpls", StringComparison.OrdinalIgnoreCase)).Order())
                 PlaylistFiles.Add(ReadPlaylist(name.ToUpperInvariant(), Read(name)));
@@ -67,6 +67,8 @@ namespace BDInfo
             : Directory.Exists(PathOf(dir)) ? Directory.GetFiles(PathOf(dir), "*", option) : [];
 
         private long Length(string file) => udf?.GetFileLength(file) ?? new FileInfo(file).Length;
+
+        public long FileLength(string file) => Length(files[file]);
 
         public Stream Open(string file) => udf != null ? udf.OpenFile(files[file], FileMode.Open, FileAccess.Read) : File.OpenRead(files[file]);
 

@@ -38,12 +38,11 @@ namespace BDInfo
         public string Name;
         public double TimeIn;
         public double Duration;
-        public ulong FileSize;
 
         public string ClipName => Name + ".M2TS";
         public int Index { get; set; }
         public double Length { get; set; }
-        public ulong EstimatedSize => FileSize;
+        public ulong EstimatedSize { get; set; }
         public ulong TotalSize { get; set; }
         public bool IsChecked { get; set; }
 
@@ -70,7 +69,7 @@ namespace BDInfo
         public int Chapters => ChapterTimes.Count;
         public int Group { get; set; }
         public double Length => Items.Sum(i => i.Length);
-        public ulong EstimatedSize => (ulong)Items.Sum(i => (decimal)i.FileSize);
+        public ulong EstimatedSize => (ulong)Items.Sum(i => (decimal)i.EstimatedSize);
         public bool HasLoops => Items.Select(i => i.Name).Distinct().Count() < Items.Count;
         public double TotalBitRate => TotalSize * 8 / Length;
 

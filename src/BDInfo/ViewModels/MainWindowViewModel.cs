@@ -175,7 +175,7 @@ namespace BDInfo.ViewModels
             scan = new CancellationTokenSource();
             IsScanRunning = true;
             bytesRead = 0;
-            bytesTotal = clips.Sum(c => { using var s = Disc.Open(c.Item2); return s.Length; });
+            bytesTotal = clips.Sum(c => Disc.FileLength(c.Item2));
             scanWatch.Restart();
             var timer = new DispatcherTimer(TimeSpan.FromSeconds(0.5), DispatcherPriority.Background, (_, _) => UpdateProgress());
             var token = scan.Token;

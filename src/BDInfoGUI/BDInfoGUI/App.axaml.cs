@@ -23,8 +23,8 @@ namespace BDInfo
                 FluentTheme? theme = null;
                 foreach (var style in Styles)
                 {
-                    if (style.GetType() == typeof(FluentTheme))
-                        theme = style as FluentTheme;
+                    if (style is FluentTheme fluentTheme)
+                        theme = fluentTheme;
                 }
 
                 if (theme != null)

@@ -171,23 +171,24 @@ namespace BDInfo.ViewModels
             }
             var playlists = PlaylistFiles.Where(p => p.IsChecked).ToList();
             var clips = (playlists.Any() ? playlists.SelectMany(p => p.Items) : Disc.StreamClips).Select(c => c.Name).Distinct()
-                .Select(c => EnableSSIF && Disc.HasFile(c + ".ssif") ? (c, c + ".ssif") : (c, c + ".m2ts")).ToList();
+                .Select(c => (Name: c, File: c + (EnableSSIF && Disc.HasFile(c + ".ssif") ? ".ssif" : ".m2ts"))).ToList();
             scan = new CancellationTokenSource();
             IsScanRunning = true;
             bytesRead = 0;
-            bytesTotal = clips.Sum(c => Disc.FileLength(c.Item2));
+            bytesTotal = clips.Sum(c => Disc.FileLength(c.File));
             scanWatch.Restart();
             var timer = new DispatcherTimer(TimeSpan.FromSeconds(0.5), DispatcherPriority.Background, (_, _) => UpdateProgress());
             var token = scan.Token;
             try
             {
-                var stats = await Task.Run(() => clips.ToDictionary(c => c.Item1, c =>
+                var stats = await Task.Run(() => clips.ToDictionary(c => c.Name, c =>
                 {
-                    scanFile = c.Item2;
-                    using var stream = Disc.Open(c.Item2);
+                    scanFile = c.File;
+                    using var stream = Disc.Open(c.File);
                     return BDROM.Scan(stream, n => Interlocked.Add(ref bytesRead, n), token);
                 }));
-                PlaylistFiles.ForEach(p => p.Apply(Disc.Stats = stats));
+                Disc.Stats = stats;
+                PlaylistFiles.ForEach(p => p.Apply(stats));
                 ShowPlaylist();
                 if (AutosaveReport) File.WriteAllText($"BDINFO.{Disc.VolumeLabel}.txt", Report);
             }
